@@ -1,0 +1,6 @@
+namespace Sysato.Module.Sys.Api.Controllers.User;
+
+public class SysUserValidateCurrentPasswordInput
+{
+    public string Password { get; set; }
+}

@@ -1,0 +1,43 @@
+using System;
+using Sysato.Domain;
+using Sysato.EntityFramework;
+using Sysato.Utility;
+
+namespace Sysato.Module.Sys.Api
+{
+    using Microsoft.EntityFrameworkCore;
+    using Domain;
+    using Moonlit.DependencyInjection;
+    using Moonlit.EntityFrameworkCore;
+
+    /// <summary>
+    /// Repository for the module's aggregates; it fills in the creation time and hi-lo id before
+    /// adding.
+    /// </summary>
+    public class SysAppEfRepository<T> : EFRepositoryBase<T>, ISysAppRepository<T>, ITransientDependency where T : SysAggregateRoot
+    {
+        private readonly IIdGenerator _idGenerator;
+
+        public SysAppEfRepository(SysDbContext dbContext,IIdGenerator idGenerator) : base(dbContext)
+        {
+            _idGenerator = idGenerator;
+        }
+
+        public override void Add(T entity)
+        {
+            if (entity is Moonlit.Domain.ICreatedAt entity1)
+            {
+                // Local server time, not UTC.
+                entity1.CreatedAt = DateTime.Now;
+            }
+
+            if (entity is IHiloId apiEntity)
+            {
+                // The id is assigned here, before the entity reaches the context, and its key
+                // picks the counter.
+                apiEntity.Id = _idGenerator.GetNext(apiEntity.GetHiloKey());
+            }
+            base.Add(entity);
+        }
+    }
+}
