@@ -1,6 +1,5 @@
 using Sysato.AspNetCore.IntegratedMessage;
 using Sysato.Module.Sys.Domain;
-using Moonlit.Auditing;
 using Moonlit.Data;
 using Moonlit.DependencyInjection;
 using Moonlit.EntityFrameworkCore;

@@ -1,5 +1,4 @@
 using Sysato.AspNetCore.IntegratedMessage;
-using Sysato.Boot.Swashbuckle.ApiDocs;
 using Sysato.Module.Sys.Domain;
 using Sysato.Module.Sys.Enumerations;
 using Sysato.Module.Sys.Query;

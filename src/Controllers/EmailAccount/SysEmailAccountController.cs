@@ -34,7 +34,7 @@ public class SysEmailAccountController : ControllerBase
     [Route("Edit")]
     [Display(Name = "编辑")]
     [HttpPost]
-    public async Task Edit(long id, [FromBody] Forms.SysEmailAccountForm req)
+    public async Task Edit(long id, [FromBody] SysEmailAccountForm req)
     {
         var model = this._emailAccountRepo.GetQuery().ById(id);
         req.CopyPropertiesTo(model);
@@ -47,7 +47,7 @@ public class SysEmailAccountController : ControllerBase
     [Route("Add")]
     [HttpPost]
     [Display(Name = "创建")]
-    public async Task Add(Forms.SysEmailAccountForm req)
+    public async Task Add(SysEmailAccountForm req)
     {
         var model = new SysEmailAccount();
         req.CopyPropertiesTo(model);

@@ -5,7 +5,6 @@ using Sysato.AspNetCore.DynamicForm;
 using Sysato.AspNetCore.DynamicForm.Controls;
 using Sysato.AspNetCore.Route;
 using Sysato.AspNetCore.Utility;
-using Sysato.Module.Sys.Api.Controllers.IconController;
 using Sysato.Module.Sys.Api.Resources;
 using Sysato.Module.Sys.Domain;
 using Sysato.Module.Sys.Enumerations;

@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations;
 using Sysato.AspNetCore.Utility;
-using Sysato.Dto;
 using Sysato.Module.Sys.Api.Resources;
 using Sysato.Module.Sys.Domain;
 

@@ -2,7 +2,6 @@ using System.ComponentModel.DataAnnotations;
 using Sysato.AspNetCore.DynamicForm;
 using Sysato.AspNetCore.DynamicForm.Controls;
 using Sysato.AspNetCore.Utility;
-using Sysato.Dto;
 using Sysato.Module.Sys.Api.Resources;
 using Sysato.Module.Sys.Domain;
 using Sysato.ObjectMapping;

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Sysato.AspNetCore;
 using Sysato.AspNetCore.Authorization;
 using Sysato.AspNetCore.Utility;
-using Sysato.Dto;
 using Sysato.Module.Sys.Domain;
 using Sysato.Module.Sys.Query;
 using Sysato.SelectOptions;

@@ -1,7 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using Sysato.AspNetCore.DynamicForm;
 using Sysato.AspNetCore.Utility;
-using Sysato.Dto;
 using Sysato.Module.Sys.Domain;
 using Sysato.ObjectMapping;
 

@@ -104,7 +104,7 @@ public class SelectShippingCompanyInput
     public string? Name { get; set; }
 }
 
-[TypeMapping(TargetType = typeof(Domain.SysShippingCompany))]
+[TypeMapping(TargetType = typeof(SysShippingCompany))]
 [DynamicForm(Name = nameof(SysShippingCompanyForm), Label = "快递公司维护")]
 public class SysShippingCompanyForm
 {
@@ -117,14 +117,14 @@ public class SysShippingCompanyForm
     [Display(Name = "是否启用", Description = "是否启用")]
     public bool? IsEnabled { get; set; }
 
-    public SysShippingCompanyForm CopyPropertiesTo(Domain.SysShippingCompany target)
+    public SysShippingCompanyForm CopyPropertiesTo(SysShippingCompany target)
     {
         target.Name = InputUtility.GetInputValue(Name, target.Name);
         target.IsEnabled = InputUtility.GetInputValue<bool>(IsEnabled, target.IsEnabled);
         return this;
     }
 
-    public SysShippingCompanyForm CopyPropertiesFrom(Domain.SysShippingCompany target)
+    public SysShippingCompanyForm CopyPropertiesFrom(SysShippingCompany target)
     {
         Name = target.Name;
         IsEnabled = target.IsEnabled;

@@ -23,7 +23,7 @@ public class SvgDto
     public string Data { get; set; }
 }
 
-[TypeMapping(TargetType = typeof(Domain.SysSvgIcon))]
+[TypeMapping(TargetType = typeof(SysSvgIcon))]
 [DynamicForm(Name = nameof(SysSvgIconForm), Label = "系统SVG图标表单")]
 public class SysSvgIconForm
 {
@@ -43,14 +43,14 @@ public class SysSvgIconForm
     [Display(Name = "备注", Description = "备注")]
     public string? Remark { get; set; }
 
-    public SysSvgIconForm CopyPropertiesTo(Domain.SysSvgIcon target)
+    public SysSvgIconForm CopyPropertiesTo(SysSvgIcon target)
     {
         target.Name = InputUtility.GetInputValue(Name, target.Name);
         target.Remark = InputUtility.GetInputValue(Remark, target.Remark);
         return this;
     }
 
-    public SysSvgIconForm CopyPropertiesFrom(Domain.SysSvgIcon target)
+    public SysSvgIconForm CopyPropertiesFrom(SysSvgIcon target)
     {
         Name = target.Name;
         Remark = target.Remark;
@@ -66,13 +66,13 @@ public class SysSvgIconForm
 [DefaultHttpPost]
 public class SysSvgIconController
 {
-    private readonly ISysAppRepository<Domain.SysSvgIcon> _iSvgIconRepo;
+    private readonly ISysAppRepository<SysSvgIcon> _iSvgIconRepo;
     private readonly SysAppLogger _sysAppLogger;
     private readonly IUnitOfWork _unitOfWork;
     private readonly IHttpClientFactory _httpClientFactory;
     private readonly ICurrentUserProvider _currentUserProvider;
 
-    public SysSvgIconController(ISysAppRepository<Domain.SysSvgIcon> iSvgIconRepo,
+    public SysSvgIconController(ISysAppRepository<SysSvgIcon> iSvgIconRepo,
         SysAppLogger sysAppLogger,
         IUnitOfWork unitOfWork, IHttpClientFactory httpClientFactory, ICurrentUserProvider currentUserProvider)
     {
@@ -108,7 +108,7 @@ public class SysSvgIconController
     [Display(Name = "创建")]
     public async Task Add([FromBody] SysSvgIconForm input)
     {
-        var sysSvgIcon = new Domain.SysSvgIcon();
+        var sysSvgIcon = new SysSvgIcon();
         input.CopyPropertiesTo(sysSvgIcon);
         await DownloadData(input, sysSvgIcon);
         _iSvgIconRepo.Add(sysSvgIcon);
@@ -116,7 +116,7 @@ public class SysSvgIconController
         await _unitOfWork.CommitAsync();
     }
 
-    private async Task DownloadData(SysSvgIconForm input, Domain.SysSvgIcon sysSvgIcon)
+    private async Task DownloadData(SysSvgIconForm input, SysSvgIcon sysSvgIcon)
     {
         if (!string.IsNullOrWhiteSpace(input.UploadData) && input.UploadData.StartsWith("http"))
         {
