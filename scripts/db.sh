@@ -1,12 +1,12 @@
 #!/usr/bin/env bash
-# Installs MariaDB when missing, starts it, creates database `sys` and its user, and loads
+# Installs MariaDB (and the test SMTP server, python3-aiosmtpd) when missing, starts it, creates database `sys` and its user, and loads
 # src/schema.sql (idempotent: tables are created if missing, the seed is inserted if missing).
 set -euo pipefail
 cd "$(dirname "$0")/.."
 
-if ! command -v mariadbd >/dev/null 2>&1; then
+if ! command -v mariadbd >/dev/null 2>&1 || ! /usr/bin/python3 -c "import aiosmtpd" 2>/dev/null; then
   apt-get update
-  DEBIAN_FRONTEND=noninteractive apt-get install -y mariadb-server
+  DEBIAN_FRONTEND=noninteractive apt-get install -y mariadb-server python3-aiosmtpd
 fi
 
 if ! mariadb-admin ping --silent >/dev/null 2>&1; then
