@@ -63,6 +63,7 @@ public class SysPermissionController
         menu.IsHidden = input.IsHidden;
         // Type is always set to the component route type; input.Type is not read here.
         menu.Type = RouteType.Component.Id;
+        menu.Name = input.Name;
         menu.Title = input.Title;
         // Throws InvalidOperationException if SortIndex is null, so it must be present in the
         // request.

@@ -201,6 +201,7 @@ public class SysUserController
         user.NickName = input.NickName;
         _sysAppLogger.Log(user, "更新用户资料");
         await _unitOfWork.CommitAsync();
+        await _sysUserQuery.RemoveCache(user.Id);
     }
 
     [Route("UpdateAvatar")]
@@ -212,6 +213,7 @@ public class SysUserController
         user.Avatar = input.Avatar;
         _sysAppLogger.Log(user, "更新用户善头像");
         await _unitOfWork.CommitAsync();
+        await _sysUserQuery.RemoveCache(user.Id);
     }
 
     [Route("UpdatePassword")]
