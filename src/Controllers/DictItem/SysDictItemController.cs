@@ -35,7 +35,7 @@ public class SysDictItemController(
     {
         // Rejects adding items to a system dictionary before any other lookup.
         var dict = iDictRepo.GetQuery().ById(dictId);
-        if (dict.IsSystem)
+        if (dict?.IsSystem == true)
         {
             throw new MoonlitValidationException("系统级别设置不允许新建");
         }

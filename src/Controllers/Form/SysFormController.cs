@@ -47,6 +47,7 @@ public class SysFormController
   {
     await DeleteFormByIds(input);
     await _unitOfWork.CommitAsync();
+    await _sysFormService.ClearCache();
   }
 
   [Route("Reset")]
@@ -62,6 +63,7 @@ public class SysFormController
     // rows still exist, or even if the commit later fails.
     await DeleteFormByIds(input);
     await _unitOfWork.CommitAsync();
+    await _sysFormService.ClearCache();
   }
 
   public SysFormController(SysFormService sysFormService,ISysAppRepository<SysForm> iFormRepo ,ISysAppRepository<SysFormItem> iFormItemRepo,Moonlit.Data.IUnitOfWork unitOfWork,ISysAppRepository<SysFormGroup>iFormGroupRepo)
