@@ -100,9 +100,7 @@ public class SysRegionController
 
         if (input.ProvinceId.HasValue)
         {
-            // This filter compares area CityId against the ProvinceId input. A caller passing a
-            // province id only gets matches where a city id has the same value.
-            query = query.Where(x => x.CityId == input.ProvinceId);
+            query = query.Where(x => _iCityRepo.GetQuery().Any(c => c.Id == x.CityId && c.ProvinceId == input.ProvinceId));
         }
 
         return query.ToList();
