@@ -78,7 +78,7 @@ public class ContentTests(HostFixture fx)
         var pageId = await Issue5Db.IdOf<SysPage>(fx, x => x.Code == code + "x");
         await Post(admin, $"sys-page/Edit?id={pageId}", new { code, layoutId, status = 0 });
         Assert.Equal("数据不存在", await PostBad(admin, "sys-page/Edit?id=-1", new { status = 0 }));
-        await Issue5Db.Save(fx, new SysPageWidget { SysPageId = pageId, Status = 0 }, new SysPageWidget { SysPageId = pageId, Status = 1 });
+        await fx.Save(new SysPageWidget { SysPageId = pageId, Status = 0 }, new SysPageWidget { SysPageId = pageId, Status = 1 });
 
         var detail = await Post(fx.CreateClient(), $"sys-page/GetDetail?name={code}");
         Assert.Equal(1, detail["nodes"]![0]!["x"]!.GetValue<int>());

@@ -18,9 +18,6 @@ namespace Sysato.Module.Sys.Tests;
 [Collection("host")]
 public class FileAndMailTests(HostFixture host)
 {
-    private Task<List<T>> Rows<T>(Func<IQueryable<T>, IQueryable<T>> filter) where T : SysAggregateRoot =>
-        host.InScope(async sp => await filter(sp.GetRequiredService<ISysAppRepository<T>>().GetQuery().AsNoTracking()).ToListAsync());
-
     private static async Task<HttpResponseMessage> Upload(HttpClient client, long group, params string[] names)
     {
         var content = new MultipartFormDataContent();
@@ -46,7 +43,7 @@ public class FileAndMailTests(HostFixture host)
         Assert.Equal("请输入排序", await PostBad(client, "sys-file-group/Add", new { name = "g" }));
         var groupName = Unique("g");
         await Post(client, "sys-file-group/Add", new { name = groupName, sortIndex = 3 });
-        var group = (await Rows<SysFileGroup>(q => q.Where(x => x.Name == groupName))).Single().Id;
+        var group = (await host.Rows<SysFileGroup>(q => q.Where(x => x.Name == groupName))).Single().Id;
         await Post(client, $"sys-file-group/Edit?id={group}", new { name = groupName + "e", sortIndex = 4 });
         var option = (await Post(client, "sys-file-group/selectlist")).AsArray().Single(x => x["value"]!.GetValue<string>() == group.ToString())!;
         Assert.Equal(groupName + "e", option["text"]!.GetValue<string>());
@@ -73,7 +70,7 @@ public class FileAndMailTests(HostFixture host)
             var id = file["id"]!.GetValue<long>();
             Assert.Equal("请输入文件组", await PostBad(client, $"sys-file/Edit?id={id}", new { name = "n" }));
             await Post(client, $"sys-file/Edit?id={id}", new { name = "renamed" + name, fileGroupId = group });
-            Assert.Equal("renamed" + name, (await Rows<SysFile>(q => q.Where(x => x.Id == id))).Single().Name);
+            Assert.Equal("renamed" + name, (await host.Rows<SysFile>(q => q.Where(x => x.Id == id))).Single().Name);
         }
         finally
         {
@@ -110,12 +107,12 @@ public class FileAndMailTests(HostFixture host)
                 var response = await client.PostAsync("sys-email-account/Add", Form(("EmailAddress", email), ("SmtpServer", "127.0.0.1"),
                     ("SmtpPort", port.ToString()), ("SmtpSsl", "false"), ("Status", status.ToString())));
                 Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-                return (await Rows<SysEmailAccount>(q => q.Where(x => x.EmailAddress == email))).Single().Id;
+                return (await host.Rows<SysEmailAccount>(q => q.Where(x => x.EmailAddress == email))).Single().Id;
             }
 
             var id = await Add(address, 0);
             await Post(client, $"sys-email-account/Edit?id={id}", new { displayName = "Wt Six", status = 0 });
-            Assert.Equal(("Wt Six", port), (await Rows<SysEmailAccount>(q => q.Where(x => x.Id == id))).Select(x => (x.DisplayName, x.SmtpPort)).Single());
+            Assert.Equal(("Wt Six", port), (await host.Rows<SysEmailAccount>(q => q.Where(x => x.Id == id))).Select(x => (x.DisplayName, x.SmtpPort)).Single());
 
             for (var i = 0; i < 50 && !await CanConnect(port); i++) await Task.Delay(100);
             await Post(client, $"sys-email-account/SendTest?id={id}");
@@ -142,13 +139,7 @@ public class FileAndMailTests(HostFixture host)
     public async Task Send_email_message_stores_created_record_for_known_sender_only()
     {
         var from = Unique("s") + "@wt6.test";
-        var accountId = await host.InScope(async sp =>
-        {
-            var account = new SysEmailAccount { EmailAddress = from, SmtpServer = "127.0.0.1", Status = 0 };
-            sp.GetRequiredService<ISysAppRepository<SysEmailAccount>>().Add(account);
-            await sp.GetRequiredService<IUnitOfWork>().CommitAsync();
-            return account.Id;
-        });
+        var accountId = (await host.Save(new SysEmailAccount { EmailAddress = from, SmtpServer = "127.0.0.1", Status = 0 }))[0].Id;
         var logs = new LogSink();
         host.Services.GetRequiredService<ILoggerFactory>().AddProvider(logs);
         var bus = host.Services.GetRequiredService<IMessageBus>();
@@ -156,7 +147,7 @@ public class FileAndMailTests(HostFixture host)
         await bus.PublishAsync(new SendEmailIntegratedMessage { From = from, To = "to@wt6.test", Cc = "cc@wt6.test", Title = title, Body = "b", IsHtml = true });
         await bus.PublishAsync(new SendEmailIntegratedMessage { From = Unique("n") + "@wt6.test", To = "to@wt6.test", Title = title + "x", Body = "b" });
 
-        var record = (await Rows<SysEmailSendRecord>(q => q.Where(x => x.Subject.StartsWith(title)))).Single();
+        var record = (await host.Rows<SysEmailSendRecord>(q => q.Where(x => x.Subject.StartsWith(title)))).Single();
         Assert.Equal((accountId, 0, from, "to@wt6.test", "cc@wt6.test", title, true),
             (record.EmailAccountId, record.Status, record.From, record.To, record.Cc, record.Subject, record.IsHtml));
         Assert.Contains(logs.Errors, m => m.Contains($"【{title}x】"));
@@ -185,13 +176,13 @@ public class FileAndMailTests(HostFixture host)
 
         var title = Unique("um");
         await Post(client, "sys-user-message/Add", new { toUserList = "1", msgType = 1, title, content = "c" });
-        var own = (await Rows<SysUserMessage>(q => q.Where(x => x.Title == title))).Single();
+        var own = (await host.Rows<SysUserMessage>(q => q.Where(x => x.Title == title))).Single();
         Assert.Equal((1L, 1L, "c", false), (own.ToUserId, own.FromUserId, own.Content, own.IsRead));
 
         var all = Unique("all");
-        var users = await Rows<SysUser>(q => q);
+        var users = await host.Rows<SysUser>(q => q);
         await Post(client, "sys-user-message/Add", new { isSendToAll = true, msgType = 1, title = all });
-        var sent = await Rows<SysUserMessage>(q => q.Where(x => x.Title == all));
+        var sent = await host.Rows<SysUserMessage>(q => q.Where(x => x.Title == all));
         Assert.Subset(sent.Select(x => x.ToUserId).ToHashSet(), users.Select(x => x.Id).ToHashSet());
         Assert.Equal(sent.Count, sent.Select(x => x.ToUserId).Distinct().Count());
 
@@ -199,7 +190,7 @@ public class FileAndMailTests(HostFixture host)
         var ids = new[] { own.Id }.Concat(other == null ? [] : new[] { other.Id });
         var response = await client.PostAsync("sys-user-message/UpdateRead", Form(ids.Select(x => ("Ids", x.ToString())).ToArray()));
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-        var after = await Rows<SysUserMessage>(q => q.Where(x => ids.Contains(x.Id)));
+        var after = await host.Rows<SysUserMessage>(q => q.Where(x => ids.Contains(x.Id)));
         Assert.True(after.Single(x => x.Id == own.Id).IsRead);
         Assert.All(after.Where(x => x.Id != own.Id), x => Assert.False(x.IsRead));
     }
@@ -207,13 +198,7 @@ public class FileAndMailTests(HostFixture host)
     [Fact]
     public async Task Actions_get_all_lists_stored_actions()
     {
-        var id = await host.InScope(async sp =>
-        {
-            var action = new SysAction();
-            sp.GetRequiredService<ISysAppRepository<SysAction>>().Add(action);
-            await sp.GetRequiredService<IUnitOfWork>().CommitAsync();
-            return action.Id;
-        });
+        var id = (await host.Save(new SysAction()))[0].Id;
         var all = (await Post(await host.Admin(), "sys-action/get-all")).AsArray();
         Assert.Contains(id, all.Select(x => x!["id"]!.GetValue<long>()));
     }

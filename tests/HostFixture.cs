@@ -4,7 +4,10 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using Moonlit.Data;
+using Sysato.Module.Sys.Domain;
 
 namespace Sysato.Module.Sys.Tests;
 
@@ -21,6 +24,18 @@ public class HostFixture : WebApplicationFactory<Program>
         using var scope = Services.CreateScope();
         return await action(scope.ServiceProvider);
     }
+
+    /// <summary>The module's rows of type T that the filter keeps, read in a new scope.</summary>
+    public Task<List<T>> Rows<T>(Func<IQueryable<T>, IQueryable<T>> filter) where T : SysAggregateRoot =>
+        InScope(async sp => await filter(sp.GetRequiredService<ISysAppRepository<T>>().GetQuery().AsNoTracking()).ToListAsync());
+
+    /// <summary>Adds the rows through the module's repository and commits them.</summary>
+    public Task<T[]> Save<T>(params T[] rows) where T : SysAggregateRoot => InScope(async sp =>
+    {
+        foreach (var row in rows) sp.GetRequiredService<ISysAppRepository<T>>().Add(row);
+        await sp.GetRequiredService<IUnitOfWork>().CommitAsync();
+        return rows;
+    });
 
     public async Task<string> Login(string userName, string password, string captcha = "1234")
     {

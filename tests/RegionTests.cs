@@ -28,13 +28,8 @@ public class RegionTests(HostFixture host)
         return code;
     }
 
-    private Task<long> AddArea(long cityId, int status, string name = null) => host.InScope(async sp =>
-    {
-        var area = new SysArea { CityId = cityId, Status = status, Name = name ?? Unique("a") };
-        sp.GetRequiredService<ISysAppRepository<SysArea>>().Add(area);
-        await sp.GetRequiredService<IUnitOfWork>().CommitAsync();
-        return area.Id;
-    });
+    private async Task<long> AddArea(long cityId, int status, string name = null) =>
+        (await host.Save(new SysArea { CityId = cityId, Status = status, Name = name ?? Unique("a") }))[0].Id;
 
     /// <summary>A province with an enabled city (areas: enabled, disabled) and a disabled city (an enabled area).</summary>
     private async Task<(long P, long C1, long C2, long A1, long A2, long A3)> Region(HttpClient client)

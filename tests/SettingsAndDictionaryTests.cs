@@ -19,13 +19,6 @@ internal static class Issue5Db
     public static Task<long> IdOf<T>(HostFixture fx, Expression<Func<T, bool>> where) where T : SysAggregateRoot =>
         fx.InScope(sp => Task.FromResult(sp.GetRequiredService<ISysAppRepository<T>>().GetQuery().Where(where).Select(x => x.Id).First()));
 
-    public static Task<int> Save<T>(HostFixture fx, params T[] rows) where T : SysAggregateRoot => fx.InScope(async sp =>
-    {
-        foreach (var row in rows) sp.GetRequiredService<ISysAppRepository<T>>().Add(row);
-        await sp.GetRequiredService<IUnitOfWork>().CommitAsync();
-        return rows.Length;
-    });
-
     public static Task Publish<T>(HostFixture fx, T message) => fx.Services.GetRequiredService<IMessageBus>().PublishAsync(message);
 
     public static JsonObject Find(JsonNode list, string key, string value) =>

@@ -30,8 +30,8 @@ public class UserAndAuthorizationTests(HostFixture host)
         return (long)Items(await Post(admin, "sys-user/SelectList", new { })).Single(x => ((string)x["text"]).Split('(')[0] == name)["value"];
     }
 
-    private Task<T> Entity<T>(Func<T, bool> match) where T : SysAggregateRoot =>
-        host.InScope(sp => Task.FromResult(sp.GetRequiredService<ISysAppRepository<T>>().GetQuery().AsNoTracking().AsEnumerable().First(match)));
+    private async Task<T> Entity<T>(System.Linq.Expressions.Expression<Func<T, bool>> match) where T : SysAggregateRoot =>
+        (await host.Rows<T>(q => q.Where(match))).First();
 
     [Fact]
     public async Task Signed_in_user_profile_info_password_checks_and_updates()
