@@ -14,6 +14,7 @@ var builder = WebApplication.CreateBuilder(args);
 var bootContext = new BootSetupContext(builder.Services);
 new SysApiApplicationSetup().Setup(bootContext);
 
+builder.Services.AddApp();
 builder.Services.AddConventionalDependencies(typeof(SysApiApplicationSetup).Assembly);
 builder.Services.AddConventionalDependencies(typeof(JwtHelper).Assembly);
 builder.Services.AddScoped<DbContext>(sp => sp.GetRequiredService<SysDbContext>());
