@@ -65,6 +65,16 @@ public class SettingsAndDictionaryTests(HostFixture fx)
 
         await Post(admin, $"sys-setting/Edit?id={await Issue5Db.IdOf<SysSetting>(fx, x => x.Key == "title")}", new { value = title + "2" });
         Assert.Equal(title + "2", (await Post(fx.CreateClient(), "sysato/app-info"))["title"]!.GetValue<string>());
+
+        await fx.InScope(async sp =>
+        {
+            var repo = sp.GetRequiredService<ISysAppRepository<SysSetting>>();
+            foreach (var row in repo.GetQuery().Where(x => x.Key == "title").ToList()) repo.Delete(row);
+            await sp.GetRequiredService<IUnitOfWork>().CommitAsync();
+            return 0;
+        });
+        await Post(admin, "sys-setting/Add", new { key = "title", value = title + "3", label = "Title" });
+        Assert.Equal(title + "3", (await Post(fx.CreateClient(), "sysato/app-info"))["title"]!.GetValue<string>());
     }
 
     [Fact]

@@ -54,6 +54,7 @@ public class SysSettingController
         _iSysSettingRepo.Add(target);
         _sysAppLogger.Log(target,"创建系统配置");
         await _unitOfWork.CommitAsync();
+        await _sysSettingService.ClearCache();
     }
 
     /// <summary>
