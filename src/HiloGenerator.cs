@@ -31,7 +31,7 @@ namespace Sysato.Module.Sys.Api
             try
             {
                 var dbConnection = _dbContext.Database.GetDbConnection();
-                var dbCommand = dbConnection.CreateCommand();
+                using var dbCommand = dbConnection.CreateCommand();
                 dbConnection.Open();
                 dbCommand.CommandText = sql;
                 var keyParameter = dbCommand.CreateParameter();
@@ -39,9 +39,7 @@ namespace Sysato.Module.Sys.Api
                 // A null key is stored as an empty name rather than sent as NULL.
                 keyParameter.Value = _hiloKey ?? string.Empty;
                 dbCommand.Parameters.Add(keyParameter);
-                // The result is narrowed to int, so values beyond Int32 throw here even though the
-                // method returns long.
-                return Convert.ToInt32(dbCommand.ExecuteScalar());
+                return Convert.ToInt64(dbCommand.ExecuteScalar());
             }
             finally
             {

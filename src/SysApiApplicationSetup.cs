@@ -224,7 +224,7 @@ namespace Sysato.Module.Sys.Api
                 MenuRegistrationMessage.Component("sys-dict", "字典管理", "sys/sys-dict/index",
                     "sys-dict-item:*"),
                 MenuRegistrationMessage.Component("sys-dict-item", "字典明细", "sys/sys-dict-item/index", hide: true),
-                MenuRegistrationMessage.Component("sys-form", "表单明细", "sys/sys-dict-item/index",
+                MenuRegistrationMessage.Component("sys-form", "表单明细", "sys/sys-form/index",
                     "sys-form:*|sys-form-item:*"),
                 MenuRegistrationMessage.Component("sys-form-item", "表单字段管理", "sys/sys-form-item/index", hide: true),
                 MenuRegistrationMessage.Component("sys-menu", "菜单管理", "sys/sys-menu/index"),

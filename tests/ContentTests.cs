@@ -76,6 +76,7 @@ public class ContentTests(HostFixture fx)
         var code = Unique("page");
         await Post(admin, "sys-page/Add", new { label = "P", code = code + "x", setting = "{}", layoutId = 0, status = 0 });
         var pageId = await Issue5Db.IdOf<SysPage>(fx, x => x.Code == code + "x");
+        Assert.Empty((await Post(fx.CreateClient(), $"sys-page/GetDetail?name={code}x"))["nodes"]!.AsArray());
         await Post(admin, $"sys-page/Edit?id={pageId}", new { code, layoutId, status = 0 });
         Assert.Equal("数据不存在", await PostBad(admin, "sys-page/Edit?id=-1", new { status = 0 }));
         await fx.Save(new SysPageWidget { SysPageId = pageId, Status = 0 }, new SysPageWidget { SysPageId = pageId, Status = 1 });
@@ -132,7 +133,8 @@ public class ContentTests(HostFixture fx)
         Assert.Null(Issue5Db.Find(options, "text", name + "off"));
         var byIdAndName = await Post(fx.CreateClient(), "sys-shipping-company/selectShippingCompany", new { id = new[] { id }, name });
         Assert.Equal(id, Assert.Single(byIdAndName.AsArray())!["id"]!.GetValue<long>());
-        Assert.Single((await Post(fx.CreateClient(), "sys-shipping-company/selectShippingCompany", new { name })).AsArray());
+        Assert.Equal(2, (await Post(fx.CreateClient(), "sys-shipping-company/selectShippingCompany", new { name })).AsArray().Count);
+        Assert.Single((await Post(fx.CreateClient(), "sys-shipping-company/selectShippingCompany", new { name, isOnlyEnabled = true })).AsArray());
     }
 
     [Fact]
@@ -162,6 +164,7 @@ public class ContentTests(HostFixture fx)
         var name = Unique("icon");
         await Post(admin, "sys-svg-icon/Add", new { name, uploadData = $"http://127.0.0.1:{port}/sized.svg" });
         Assert.Equal("请输入图标名称", await PostBad(admin, "sys-svg-icon/Add", new { remark = "r" }));
+        Assert.Equal("不允许从该地址下载图标", await PostBad(admin, "sys-svg-icon/Add", new { name, uploadData = $"http://localhost:{port}/sized.svg" }));
         Assert.StartsWith("<svg  viewBox=\"0 0 24 16\" xmlns=", Issue5Db.Find(await Post(fx.CreateClient(), "sys-svg-icon/get-all-svg-icon"), "name", name)!["data"]!.GetValue<string>());
 
         await Post(admin, $"sys-svg-icon/Edit?id={await Issue5Db.IdOf<SysSvgIcon>(fx, x => x.Name == name)}", new { name, uploadData = $"http://127.0.0.1:{port}/boxed.svg" });

@@ -3,6 +3,7 @@ using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -17,6 +18,9 @@ public class HostFixture : WebApplicationFactory<Program>
     public const string AdminPassword = "admin123";
 
     private string _adminToken;
+
+    /// <summary>The svg icon test serves its files from this machine.</summary>
+    protected override void ConfigureWebHost(IWebHostBuilder builder) => builder.UseSetting("Oss:Hosts:0", "127.0.0.1");
 
     /// <summary>Runs an action with a new scope of the host's services.</summary>
     public async Task<T> InScope<T>(Func<IServiceProvider, Task<T>> action)

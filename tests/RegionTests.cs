@@ -66,7 +66,7 @@ public class RegionTests(HostFixture host)
 
         var city = await AddCity(client, p, 0);
         var name = Unique("ce");
-        await Post(client, $"sys-city/Edit?id={city}", new { provinceId = p, code = city.ToString(), name, pinYin = "py", status = 1 });
+        await Post(client, $"sys-city/Edit?id={city}", new { provinceId = p, code = (city + 1).ToString(), name, pinYin = "py", status = 1 });
 
         Assert.Contains(city, Values(await Post(client, "sys-city/selectlist", new { status = 1 })));
         Assert.DoesNotContain(city, Values(await Post(client, "sys-city/selectlist", new { status = 0 })));

@@ -1,5 +1,6 @@
 using System.Net;
 using Microsoft.Extensions.DependencyInjection;
+using Sysato.AspNetCore.IntegratedMessage;
 using Sysato.Module.Sys.Domain;
 
 namespace Sysato.Module.Sys.Tests;
@@ -50,6 +51,7 @@ public class StartTests(HostFixture host)
             Assert.Equal("sys-authorize-dir", menus.Single(x => x.Id == user.ParentId).Name);
             Assert.Equal("sys-user:*", user.Perms);
             Assert.Equal(2, user.Type);
+            Assert.Equal("sys/sys-form/index", menus.Single(x => x.Name == "sys-form").Component);
 
             var permissions = sp.GetRequiredService<ISysAppRepository<SysPermission>>().GetQuery().Where(x => x.Module == "sys").ToList();
             var sysUser = permissions.Single(x => x.Name == "sys-user");
@@ -77,6 +79,10 @@ public class StartTests(HostFixture host)
             Assert.Contains("CreatedAt", fields);
             return true;
         });
+
+        var module = HostFixture.Unique("perm");
+        await Issue5Db.Publish(host, new PermissionRegistrationMessage { Module = module, Items = { new() { Name = module, Children = { new() { Name = module + ":leaf", Children = null } } } } });
+        Assert.Equal(2, (await host.Rows<SysPermission>(q => q.Where(x => x.Module == module))).Count);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -95,6 +96,8 @@ public class UserAndAuthorizationTests(HostFixture host)
         await Post(admin, $"sys-user/changePassword?id={bId}", new { passwordNew = "pb1", passwordNewConfirm = "pb1" });
         Assert.NotNull(await host.Login(b, "pb1"));
 
+        Assert.Equal(HttpStatusCode.Unauthorized, (await host.CreateClient().PostAsync($"sys-user/GetUserById?id={aId}", null)).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await host.CreateClient().PostAsJsonAsync("sys-user/SelectUserByIdList", new { ids = new[] { aId } })).StatusCode);
         var got = await Post(admin, $"sys-user/GetUserById?id={aId}");
         Assert.Equal((a, "R2", 1L), ((string)got["name"], (string)got["realName"], (long)got["roleId"]));
         var listed = Items(await Post(admin, "sys-user/SelectUserByIdList", new { ids = new[] { aId, bId } }));

@@ -86,7 +86,7 @@ public class BuildFormMessageConsumer : IMessageConsumer<FormRegistrationMessage
 
             foreach (var formGroup in form.Groups.OrderBy(x => x.SortIndex))
             {
-                var dbGroup = dbFormGroups.FirstOrDefault(x => x.Name == formGroup.Name);
+                var dbGroup = dbFormGroups.FirstOrDefault(x => x.Name.EqualsIgnoreCase(formGroup.Name));
 
                 if (dbGroup == null)
                 {

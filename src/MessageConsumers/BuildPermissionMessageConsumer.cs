@@ -59,7 +59,7 @@ public class BuildPermissionMessageConsumer : IMessageConsumer<PermissionRegistr
     private async Task Fill(List<SysPermission> dbPermissions, PermissionRegistrationMessage.Permission parentPermission,
         List<PermissionRegistrationMessage.Permission> items, string module)
     {
-        foreach (var permission in items)
+        foreach (var permission in items ?? [])
         {
             var dbPermission = dbPermissions.FirstOrDefault(x => x.Name.EqualsIgnoreCase(permission.Name));
             if (dbPermission == null)

@@ -1,4 +1,5 @@
 using Sysato.Module.Sys.Domain;
+using Moonlit;
 using Moonlit.Data;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
@@ -54,8 +55,7 @@ public class SysBannerController
     [Display(Name = "编辑")]
     public async Task Edit(long id, [FromBody] SysBannerForm form)
     {
-        // An unknown id goes to CopyPropertiesTo as whatever ById returns for it.
-        var banner = _iBannerRepo.GetQuery().ById(id);
+        var banner = _iBannerRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException("数据不存在");
         form.CopyPropertiesTo(banner);
         this._sysAppLogger.Log(banner, "更新用户资料");
         await _unitOfWork.CommitAsync();

@@ -10,6 +10,7 @@ using Sysato.SelectOptions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 
+using Moonlit;
 using Moonlit.Data;
 
 namespace Sysato.Module.Sys.Api.Controllers.Currency;
@@ -46,8 +47,7 @@ public class SysCurrencyController(
     [Display(Name = "编辑")]
     public async Task Edit(long id, [FromBody] SysCurrencyForm form)
     {
-        // The lookup result is used without a null check, unlike the dictionary item edit.
-        var t = iCurrencyRepo.GetQuery().ById(id);
+        var t = iCurrencyRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException("数据不存在");
         form.CopyPropertiesTo(t);
         sysAppLogger.Log(t, "更新币种资料");
 
@@ -68,7 +68,7 @@ public class SysCurrencyController(
             {
                 // 增加一个组的属性，用于分组
                 group = x.Code
-            }))
+            }) { SortIndex = x.SortIndex ?? 0 })
             .OrderBy(x => x.SortIndex).ToList();
     }
 

@@ -36,7 +36,7 @@ public class SysEmailAccountController : ControllerBase
     [HttpPost]
     public async Task Edit(long id, [FromBody] SysEmailAccountForm req)
     {
-        var model = this._emailAccountRepo.GetQuery().ById(id);
+        var model = this._emailAccountRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException("数据不存在");
         req.CopyPropertiesTo(model);
         await this._uow.CommitAsync();
     }
@@ -63,7 +63,7 @@ public class SysEmailAccountController : ControllerBase
     [Display(Name = "发送测试邮件")]
     public async Task SendTest(long id, [FromServices] EmailComponent emailComponent)
     {
-        var emailAccount = this._emailAccountRepo.GetQuery().ById(id);
+        var emailAccount = this._emailAccountRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException("数据不存在");
         // Only accounts whose status is the Enabled id may send a test mail.
         if (emailAccount.Status != Sysato.Module.Sys.Enumerations.SysNormalStatus.Enabled.Id)
         {

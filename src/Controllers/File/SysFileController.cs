@@ -164,7 +164,7 @@ public class SysFileController : ControllerBase
     [Display(Name = "编辑")]
     public async Task Edit(long id, [FromBody] SysFileForm form)
     {
-        var model = this._iFileRepo.GetQuery().ById(id);
+        var model = this._iFileRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException("数据不存在");
         form.CopyPropertiesTo(model);
         this._sysAppLogger.Log(model, "更新文件");
         await this._unitOfWork.CommitAsync();

@@ -4,6 +4,7 @@ using Sysato.Module.Sys.Domain;
 using Sysato.SelectOptions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
+using Moonlit;
 using Moonlit.Data;
 using System.ComponentModel.DataAnnotations;
 
@@ -51,7 +52,7 @@ public class SysFileGroupController : ControllerBase
     [Display(Name = "编辑")]
     public async Task Edit(long id, [FromBody] SysFileGroupForm form)
     {
-        var model = this._iFileGroupRepo.GetQuery().ById(id);
+        var model = this._iFileGroupRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException("数据不存在");
         form.CopyPropertiesTo(model);
         this._sysAppLogger.Log(model, "更新文件组");
         await this._unitOfWork.CommitAsync();

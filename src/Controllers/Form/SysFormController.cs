@@ -54,16 +54,14 @@ public class SysFormController
   [Display(Name  ="重置")]
   public async Task Reset(IdsInput<long> input,[FromServices]IMessageBus messageBus)
   {
+    await DeleteFormByIds(input);
+    await _unitOfWork.CommitAsync();
+    await _sysFormService.ClearCache();
     // 表单重置之后，所有使用到该表单的页面都会重新更新
     await messageBus.PublishAsync<SysNoticeMessage>(new SysNoticeMessage()
               {
                 NoticeType=SysatoNoticeType.PageUpdate
               });
-    // The notice is published before the delete is committed, so pages may refresh while the old
-    // rows still exist, or even if the commit later fails.
-    await DeleteFormByIds(input);
-    await _unitOfWork.CommitAsync();
-    await _sysFormService.ClearCache();
   }
 
   public SysFormController(SysFormService sysFormService,ISysAppRepository<SysForm> iFormRepo ,ISysAppRepository<SysFormItem> iFormItemRepo,Moonlit.Data.IUnitOfWork unitOfWork,ISysAppRepository<SysFormGroup>iFormGroupRepo)

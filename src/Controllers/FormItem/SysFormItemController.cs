@@ -8,6 +8,7 @@ using Sysato.Module.Sys.Api.Controllers.FormItem.Forms;
 using Sysato.Module.Sys.Api.Resources;
 using Sysato.Module.Sys.Domain;
 using Microsoft.AspNetCore.Mvc;
+using Moonlit;
 using Moonlit.Data;
 
 namespace Sysato.Module.Sys.Api.Controllers.FormItem;
@@ -40,9 +41,7 @@ public class SysFormItemController
     [Display(Name  ="字段编辑")]
     public async Task Edit(long id, [FromBody] SysFormItemForm input)
     {
-        // ById may return null for an unknown id, and the following assignments dereference it
-        // directly.
-        SysFormItem? icon = _iFormItemRepo.GetQuery().ById(id);
+        SysFormItem? icon = _iFormItemRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException("数据不存在");
         icon.FormGroupId=input.FormGroupId;
       icon.Label = input.Label;
       icon.Required = input.Required;

@@ -256,8 +256,7 @@ public class SysMenuController
     [Display(Name = "编辑")]
     public async Task Edit(long id, [FromBody] SysMenuForm input)
     {
-        // ById may return null for an unknown id, and the lines below dereference it directly.
-        SysMenu? sysMenu = _menuRepo.GetQuery().ById(id);
+        SysMenu? sysMenu = _menuRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException("数据不存在");
         // System menus keep their Path and Type; only display fields, parent and status are
         // editable for them.
         if (!sysMenu.IsSystem)

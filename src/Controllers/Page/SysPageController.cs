@@ -86,8 +86,7 @@ public class SysPageController
            return null;
        }
 
-       // The layout is read without a null check, so a missing LayoutId or layout fails at the
-       // deserialization below.
+       // A missing LayoutId or layout gives no nodes.
        var pageLayout= _iPageLayoutRepo.GetQuery().ById(entity.LayoutId);
 
        // Only enabled widgets of this page are returned.
@@ -96,7 +95,7 @@ public class SysPageController
       return new
        {
            widgets = widgets,
-           nodes= JsonSerializer.Deserialize<List<Dictionary<string,object>>>(pageLayout.Layout)
+           nodes= JsonSerializer.Deserialize<List<Dictionary<string,object>>>(pageLayout?.Layout ?? "[]")
        };
        
        

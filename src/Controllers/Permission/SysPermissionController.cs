@@ -13,6 +13,7 @@ using Sysato.TreeOptions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
+using Moonlit;
 using Moonlit.Data;
 
 namespace Sysato.Module.Sys.Api.Controllers.Permission;
@@ -143,8 +144,7 @@ public class SysPermissionController
     [Route("Edit")]
     public async Task Edit(long id, [FromBody] SysPermissionForm input)
     {
-        // The result is dereferenced without a null check, so an unknown id fails here.
-        var menu = _iPermissionRepo.GetQuery().ById(id);
+        var menu = _iPermissionRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException("数据不存在");
         // System entries keep their Name and Status; only the display fields below may change.
         if (!menu.IsSystem)
         {

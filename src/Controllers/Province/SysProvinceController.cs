@@ -47,9 +47,8 @@ public class SysProvinceController
     [Route(nameof(Add))]
     public async Task Add([FromBody] SysProvinceForm input)
     {
-        // A null Code throws here before validation applies, because Code has no Required
-        // attribute.
-        if (input.Code.Length != 6)
+        // Code has no Required attribute, so a missing Code gets the length message.
+        if (input.Code?.Length != 6)
         {
             throw new MoonlitValidationException("编码长度必须为6");
         }
@@ -76,7 +75,7 @@ public class SysProvinceController
     public async Task Edit(long id, [FromBody] SysProvinceForm input)
     {
         // Edit never changes Code or Id, so a province keeps the identity it was created with.
-        var target = _iProvinceRepo.GetQuery().ById(id);
+        var target = _iProvinceRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException("数据不存在");
         input.CopyPropertiesTo(target);
         _sysAppLogger.Log(target, "更新系统配置资料");
         await _unitOfWork.CommitAsync();

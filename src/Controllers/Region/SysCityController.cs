@@ -84,13 +84,9 @@ public class SysCityController
     [Display(Name = "编辑")]
     public async Task Edit(long id, [FromBody] SysCityForm input)
     {
-        // ById looks up by the route id and the result is used without a null check, so an unknown
-        // id fails when properties are copied.
-        var target = _iCityRepo.GetQuery().ById(id);
+        // Edit never changes Code or Id, so a city keeps the identity it was created with.
+        var target = _iCityRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException("数据不存在");
         input.CopyPropertiesTo(target);
-        // Id is rewritten from the submitted code while the stored Code field is left unchanged,
-        // so after an edit Id and Code can disagree.
-        target.Id = Convert.ToInt64(input.Code);
         _sysAppLogger.Log(target, "更新系统配置资料");
 
         await _unitOfWork.CommitAsync();

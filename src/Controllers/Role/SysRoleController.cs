@@ -10,6 +10,7 @@ using Sysato.Module.Sys.Query;
 using Sysato.SelectOptions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
+using Moonlit;
 using Moonlit.Data;
 
 namespace Sysato.Module.Sys.Api.Controllers.Role;
@@ -75,7 +76,7 @@ public class SysRoleController
     {
         // The role is looked up by id, then each field keeps its stored value where the input
         // supplies none.
-        var target = _iRoleRepo.GetQuery().ById(id);
+        var target = _iRoleRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException("数据不存在");
         target.Name = input.Name.GetInputValue(target.Name);
         target.Code = input.Code.GetInputValue(target.Code);
         target.Permission = input.Permission.GetInputValue(target.Permission);

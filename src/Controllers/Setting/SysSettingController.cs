@@ -10,6 +10,7 @@ using Sysato.Module.Sys.Query;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Moonlit.Boot.Swashbuckle;
+using Moonlit;
 using Moonlit.Data;
 using Moonlit.Utility;
 
@@ -66,7 +67,7 @@ public class SysSettingController
     [Display(Name = "编辑")]
     public async Task Edit(long id, [FromBody] SysSettingForm input)
     {
-        var target = _iSysSettingRepo.GetQuery().ById(id);
+        var target = _iSysSettingRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException("数据不存在");
         input.CopyPropertiesTo(target);
         _sysAppLogger.Log(target,"更新系统配置资料");
         await _unitOfWork.CommitAsync();

@@ -70,7 +70,7 @@ public class SysShippingCompanyController
         if (input.Name != null) query = query.Where(x => x.Name.Contains(input.Name));
 
         if (input.IsOnlyEnabled == true) query = query.Where(x => x.IsEnabled == input.IsOnlyEnabled);
-        return query.Where(x => x.IsEnabled).ToList();
+        return query.ToList();
     }
 
 
@@ -89,7 +89,7 @@ public class SysShippingCompanyController
     [Route("Edit")]
     public async Task Edit(long id, [FromBody] SysShippingCompanyForm input)
     {
-        var userAgree = _iShippingCompanyRepo.GetQuery().ById(id);
+        var userAgree = _iShippingCompanyRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException("数据不存在");
         input.CopyPropertiesTo(userAgree);
         await _unitOfWork.CommitAsync();
     }

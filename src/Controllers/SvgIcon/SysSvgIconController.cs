@@ -9,6 +9,7 @@ using Sysato.ObjectMapping;
 using Sysato.Module.Sys.Domain;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Moonlit;
 using Moonlit.Data;
@@ -71,16 +72,19 @@ public class SysSvgIconController
     private readonly IUnitOfWork _unitOfWork;
     private readonly IHttpClientFactory _httpClientFactory;
     private readonly ICurrentUserProvider _currentUserProvider;
+    private readonly IConfiguration _configuration;
 
     public SysSvgIconController(ISysAppRepository<SysSvgIcon> iSvgIconRepo,
         SysAppLogger sysAppLogger,
-        IUnitOfWork unitOfWork, IHttpClientFactory httpClientFactory, ICurrentUserProvider currentUserProvider)
+        IUnitOfWork unitOfWork, IHttpClientFactory httpClientFactory, ICurrentUserProvider currentUserProvider,
+        IConfiguration configuration)
     {
         _iSvgIconRepo = iSvgIconRepo;
         _sysAppLogger = sysAppLogger;
         _unitOfWork = unitOfWork;
         _httpClientFactory = httpClientFactory;
         _currentUserProvider = currentUserProvider;
+        _configuration = configuration;
     }
 
     [Route("get-all-svg-icon")]
@@ -120,7 +124,15 @@ public class SysSvgIconController
     {
         if (!string.IsNullOrWhiteSpace(input.UploadData) && input.UploadData.StartsWith("http"))
         {
-            sysSvgIcon.Data = await _httpClientFactory.CreateClient().GetStringAsync(input.UploadData);
+            // Only files on the storage hosts listed under "Oss:Hosts" are fetched.
+            var hosts = _configuration.GetSection("Oss:Hosts").Get<string[]>() ?? [];
+            if (!Uri.TryCreate(input.UploadData, UriKind.Absolute, out var uri) ||
+                !hosts.Contains(uri.Host, StringComparer.OrdinalIgnoreCase))
+            {
+                throw new MoonlitValidationException("不允许从该地址下载图标");
+            }
+
+            sysSvgIcon.Data = await _httpClientFactory.CreateClient().GetStringAsync(uri);
 
             //有些svg svg标签没有viewBox属性
             if (sysSvgIcon.Data.IndexOf("viewBox", StringComparison.Ordinal) < 0)
@@ -140,7 +152,7 @@ public class SysSvgIconController
     [Display(Name = "编辑")]
     public async Task Edit(long id, [FromBody] SysSvgIconForm input)
     {
-        var sysSvgIcon = _iSvgIconRepo.GetQuery().ById(id);
+        var sysSvgIcon = _iSvgIconRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException("数据不存在");
         input.CopyPropertiesTo(sysSvgIcon);
         await DownloadData(input, sysSvgIcon);
         _sysAppLogger.Log(sysSvgIcon, "更新图标资料");

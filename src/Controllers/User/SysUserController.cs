@@ -235,7 +235,12 @@ public class SysUserController
     [Display(Name = "修改密码")]
     public async Task ChangePassword(long id, [FromBody] SysUserChangePasswordForm form)
     {
-        var user = _sysUserRepo.GetQuery().ById(id);
+        if (form.PasswordNew != form.PasswordNewConfirm)
+        {
+            throw new MoonlitValidationException("两次输入的密码不一致");
+        }
+
+        var user = _sysUserRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException("数据不存在");
         user.ChangePassword(form.PasswordNew);
         _sysAppLogger.Log(user, "更新用户密码");
         await _unitOfWork.CommitAsync();
@@ -265,7 +270,7 @@ public class SysUserController
     [Display(Name = "编辑")]
     public async Task Edit(long id, [FromBody] SysUserForm form)
     {
-        var user = _sysUserRepo.GetQuery().ById(id);
+        var user = _sysUserRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException("数据不存在");
         form.CopyPropertiesTo(user);
         if (!string.IsNullOrEmpty(form.Password))
         {
@@ -277,7 +282,7 @@ public class SysUserController
     }
 
     [Route("GetUserById")]
-    [AllowAnonymous]
+    [Authorize]
     public SysUserDto GetUserById(long id)
     {
         var user = _sysUserRepo.GetQuery().ById(id);
@@ -307,7 +312,7 @@ public class SysUserController
         }).ToList();
     }
     [Route("SelectUserByIdList")]
-    [AllowAnonymous]
+    [Authorize]
     public List<SysUserDto> SelectUserByIdList([FromBody] IdsInput<long> input)
     {
         return _sysUserRepo.GetQuery().Where(x => input.Ids.Contains(x.Id)).ToList().Select(user =>
