@@ -164,7 +164,7 @@ namespace Sysato.Module.Sys.Api
             };
 
             addMenuSys(buildMenuMessage);
-            addMenuMonioring(buildMenuMessage);
+            addMenuMonitoring(buildMenuMessage);
             addMenuContent(buildMenuMessage);
 
             return buildMenuMessage;
@@ -187,10 +187,7 @@ namespace Sysato.Module.Sys.Api
             });
         }
 
-        /// <summary>
-        /// The name stays as written because it is called by that name in CreateMenus.
-        /// </summary>
-        private static void addMenuMonioring(MenuRegistrationMessage buildMenuMessage)
+        private static void addMenuMonitoring(MenuRegistrationMessage buildMenuMessage)
         {
             var moduleName = "monitoring";
 

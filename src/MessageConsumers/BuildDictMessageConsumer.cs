@@ -125,7 +125,7 @@ namespace Sysato.Module.Sys.Api.MessageConsumers
             #endregion
 
             // Cleared after all commits so readers reload the new state.
-            await _sysDictQuery.ClearaCache();
+            await _sysDictQuery.ClearCache();
         }
     }
 }

@@ -42,7 +42,7 @@ namespace Sysato.Module.Sys.Query
         }
     }
 
-    /// <summary>All dictionaries and all dictionary items, cached until ClearaCache.</summary>
+    /// <summary>All dictionaries and all dictionary items, cached until ClearCache.</summary>
     public class SysDictQuery(ISysAppRepository<SysDict> dictRepo, ISysAppRepository<SysDictItem> dictItemRepo, IMemoryCache cache) : IScopedDependency
     {
         public Task<List<SysDict>> GetSysDicts() =>
@@ -51,7 +51,7 @@ namespace Sysato.Module.Sys.Query
         public Task<List<SysDictItem>> GetDictItems() =>
             cache.GetOrCreateAsync("sys:dict-items", _ => dictItemRepo.GetQuery().AsNoTracking().ToListAsync());
 
-        public Task ClearaCache()
+        public Task ClearCache()
         {
             cache.Remove("sys:dicts");
             cache.Remove("sys:dict-items");

@@ -62,7 +62,7 @@ public class SysDictItemController(
         // The cache is cleared only after the commit succeeds; if the commit throws, the cached
         // lists stay as they were.
         await unitOfWork.CommitAsync();
-        await sysDictQuery.ClearaCache();
+        await sysDictQuery.ClearCache();
     }
 
     [Route("Edit")]
@@ -93,7 +93,7 @@ public class SysDictItemController(
         sysAppLogger.Log(t, "更新数据字段资料");
 
         await unitOfWork.CommitAsync();
-        await sysDictQuery.ClearaCache();
+        await sysDictQuery.ClearCache();
     }
 
     [Route("tagStyleList")]
@@ -139,7 +139,7 @@ public class SysDictItemController(
     [Route("get-all")]
     [HttpPost]
     [AllowAnonymous]
-    public async Task<List<DictItemDto>> GetALl()
+    public async Task<List<DictItemDto>> GetAll()
     {
         var dictItems = await sysDictQuery.GetDictItems();
         // OrderBy is stable, so items with equal SortIndex keep their cached order.

@@ -194,7 +194,7 @@ public class SysUserController
     [Route("UpdateProfile")]
     [Display(Name = "修改用户资料")]
     [Authorize]
-    public async Task UpdateProfile([FromBody] UpdatePorfileInput input)
+    public async Task UpdateProfile([FromBody] UpdateProfileInput input)
     {
         var user = _sysUserRepo.GetQuery().ById(_currentUserProvider.GetCurrentUser().Id);
         user.Phone = input.PhoneNumber;
@@ -321,7 +321,7 @@ public class SysUserController
         }).ToList();
     }
 
-    public class ImportData1
+    public class ImportData
     {
         [ExcelColumn("登录名")]
         public string Name { get; set; }
@@ -332,7 +332,7 @@ public class SysUserController
         public string Phone { get; set; }
     }
 
-    public class UpdatePorfileInput
+    public class UpdateProfileInput
     {
         public string NickName { get; set; }
         public string PhoneNumber { get; set; }
