@@ -25,17 +25,17 @@ namespace Sysato.Module.Sys.Api
 
         public override void Add(T entity)
         {
-            if (entity is Moonlit.Domain.ICreatedAt entity1)
+            if (entity is Moonlit.Domain.ICreatedAt createdAtEntity)
             {
                 // Local server time, not UTC.
-                entity1.CreatedAt = DateTime.Now;
+                createdAtEntity.CreatedAt = DateTime.Now;
             }
 
-            if (entity is IHiloId apiEntity)
+            if (entity is IHiloId hiloEntity)
             {
                 // The id is assigned here, before the entity reaches the context, and its key
                 // picks the counter.
-                apiEntity.Id = _idGenerator.GetNext(apiEntity.GetHiloKey());
+                hiloEntity.Id = _idGenerator.GetNext(hiloEntity.GetHiloKey());
             }
             base.Add(entity);
         }

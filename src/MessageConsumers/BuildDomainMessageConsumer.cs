@@ -55,14 +55,14 @@ public class BuildDomainMessageConsumer : IMessageConsumer<DomainRegistrationMes
             // existed before this message.
             var dbDomainFields = dbDomainFieldsAll.Where(x => x.DomainId == dbDomain.Id).ToList();
 
-            foreach (var dictItem in domain.Fields)
+            foreach (var field in domain.Fields)
             {
-                var dbDomainField = dbDomainFields.FirstOrDefault(x => x.Name.EqualsIgnoreCase(dictItem.Name));
+                var dbDomainField = dbDomainFields.FirstOrDefault(x => x.Name.EqualsIgnoreCase(field.Name));
                 if (dbDomainField == null)
                 {
                     dbDomainField = new SysDomainField()
                     {
-                        Name = dictItem.Name,
+                        Name = field.Name,
                         CreatedAt = DateTime.Now,
                         DomainId = dbDomain.Id,
                         Module = msg.Module,

@@ -31,8 +31,8 @@ public class SendEmailMessageConsumer : IMessageConsumer<SendEmailIntegratedMess
     public async Task Handle(SendEmailIntegratedMessage msg, CancellationToken cancellation)
     {
         // 1. 查询发件用户的smtp账号信息
-        var user = _iEmailAccountRepo.GetQuery().FirstOrDefault(x => x.EmailAddress == msg.From);
-        if (user == null)
+        var emailAccount = _iEmailAccountRepo.GetQuery().FirstOrDefault(x => x.EmailAddress == msg.From);
+        if (emailAccount == null)
         {
             _logger.LogError($"无法发送邮件【{msg.Title}】, 发件人未配置");
             return;
@@ -44,7 +44,7 @@ public class SendEmailMessageConsumer : IMessageConsumer<SendEmailIntegratedMess
             Cc = msg.Cc,
             Bcc = msg.Bcc,
             From = msg.From,
-            EmailAccountId = user.Id,
+            EmailAccountId = emailAccount.Id,
             Status = SysEmailSendStatus.Created.Id,
             Subject = msg.Title,
             Body = msg.Body,

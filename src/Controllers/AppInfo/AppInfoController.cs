@@ -10,11 +10,11 @@ namespace Sysato.Module.Sys.Api.Controllers.AppInfo;
 public class AppInfoController : ControllerBase
 {
     
-    private SysSettingService _sysSettingDomainService;
+    private SysSettingService _sysSettingService;
 
-    public AppInfoController(SysSettingService sysSettingDomainService)
+    public AppInfoController(SysSettingService sysSettingService)
     {
-        _sysSettingDomainService = sysSettingDomainService;
+        _sysSettingService = sysSettingService;
         
     }
 
@@ -25,7 +25,7 @@ public class AppInfoController : ControllerBase
     [HttpPost("app-info")]
     public Task<AppInfoDto> GetAppInfo()
     {
-        return _sysSettingDomainService.GetAppInfo();
+        return _sysSettingService.GetAppInfo();
     }
 }
 

@@ -67,7 +67,7 @@ public class SysBannerController
     {
         // The input is not used; every banner is loaded into memory and then mapped to DTOs, with
         // no filtering or paging.
-        var banners = _iBannerRepo.GetQuery().ToList().Select(user => new SysBannerDto().CopyPropertiesFrom(user)).ToList();
+        var banners = _iBannerRepo.GetQuery().ToList().Select(banner => new SysBannerDto().CopyPropertiesFrom(banner)).ToList();
         return banners;
     }
 }

@@ -15,7 +15,7 @@ namespace Sysato.Module.Sys.Api.Controllers.Dict;
 [Resource("sys-dict")]
 [ResourceAuthorize]
 public class SysDictController(
-    ISysAppRepository<SysDict> iRoleRepo
+    ISysAppRepository<SysDict> iDictRepo
 )
 {
     [Route("selectlist")]
@@ -25,7 +25,7 @@ public class SysDictController(
     {
         // The whole table is loaded with the first ToList before projecting, so the SelectListDto
         // constructor runs in memory.
-        return iRoleRepo
+        return iDictRepo
             .GetQuery()
             .ToList()
             .Select(x => new SelectListDto(x.Id, x.Label))

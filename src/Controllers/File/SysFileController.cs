@@ -94,7 +94,7 @@ public class SysFileController : ControllerBase
     [Display(Name = "创建")]
     public async Task<UploadFileResultEntry> Upload(long? fileGroupId, int type, [FromServices] IFileClient fileClient)
     {
-        var sets = new List<FileUploadInputItem>();
+        var fileItems = new List<FileUploadInputItem>();
         var files = this.Request.Form.Files;
         // Exactly one file per request is accepted; zero or several files are rejected before
         // anything is read.
@@ -117,7 +117,7 @@ public class SysFileController : ControllerBase
             using (var ms = new MemoryStream())
             {
                 await stream.CopyToAsync(ms);
-                sets.Add(new FileUploadInputItem()
+                fileItems.Add(new FileUploadInputItem()
                 {
                     FileName = fileName,
                     FileContent = Convert.ToBase64String(ms.ToArray())
@@ -131,7 +131,7 @@ public class SysFileController : ControllerBase
             var saveRootPath = $"sysfile/type-{type}/{datePath}";
             var res = await fileClient.Save(saveRootPath, bucketName, new FileUploadInput()
             {
-                Files = sets
+                Files = fileItems
             });
             // Name and Ext come from the name the storage client returns, not from the uploaded
             // name. A missing group becomes group 0.

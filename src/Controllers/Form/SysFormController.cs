@@ -33,12 +33,12 @@ public class SysFormController
   {
      // Contains on the id list becomes an IN query. An empty Ids list matches nothing and deletes
      // nothing.
-     var fs1 =  _iFormItemRepo.GetQuery().Where(x=> input.Ids.Contains(x.FormId)).ToList();
-     fs1.ForEach(x=> _iFormItemRepo.Delete(x));
-     var fs2 =  _iFormGroupRepo.GetQuery().Where(x=> input.Ids.Contains(x.FormId)).ToList();
-     fs2.ForEach(x=> _iFormGroupRepo.Delete(x));
-     var fs = _iFormRepo.GetQuery().Where(x=> input.Ids.Contains(x.Id)).ToList();
-     fs.ForEach(x=> _iFormRepo.Delete(x));
+     var formItems =  _iFormItemRepo.GetQuery().Where(x=> input.Ids.Contains(x.FormId)).ToList();
+     formItems.ForEach(x=> _iFormItemRepo.Delete(x));
+     var formGroups =  _iFormGroupRepo.GetQuery().Where(x=> input.Ids.Contains(x.FormId)).ToList();
+     formGroups.ForEach(x=> _iFormGroupRepo.Delete(x));
+     var forms = _iFormRepo.GetQuery().Where(x=> input.Ids.Contains(x.Id)).ToList();
+     forms.ForEach(x=> _iFormRepo.Delete(x));
   }
 
   [Route("Delete")]

@@ -41,16 +41,16 @@ public class SysFormItemController
     [Display(Name  ="字段编辑")]
     public async Task Edit(long id, [FromBody] SysFormItemForm input)
     {
-        SysFormItem? icon = _iFormItemRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException("数据不存在");
-        icon.FormGroupId=input.FormGroupId;
-      icon.Label = input.Label;
-      icon.Required = input.Required;
+        SysFormItem? formItem = _iFormItemRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException("数据不存在");
+        formItem.FormGroupId=input.FormGroupId;
+      formItem.Label = input.Label;
+      formItem.Required = input.Required;
       
       // SortIndex arrives as a string; InputUtility falls back to 0 when it is empty.
-      icon.SortIndex = InputUtility.GetInputValue(input.SortIndex, 0);
+      formItem.SortIndex = InputUtility.GetInputValue(input.SortIndex, 0);
       // Marks the field as hand-edited by a user.
-      icon.IsUserChanged = true;
-      _sysAppLogger.Log(icon, "更新图标资料");
+      formItem.IsUserChanged = true;
+      _sysAppLogger.Log(formItem, "更新图标资料");
       await _unitOfWork.CommitAsync();
     }
 }

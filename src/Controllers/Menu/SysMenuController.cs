@@ -211,7 +211,7 @@ public class SysMenuController
     {
 
         // Returns every menu regardless of status or permission.
-        var dtos = _menuRepo.GetQuery().ToList().Select(icon => new SelectListDto(icon.Id, icon.Title)).ToList();
+        var dtos = _menuRepo.GetQuery().ToList().Select(menu => new SelectListDto(menu.Id, menu.Title)).ToList();
 
         return dtos;
     }

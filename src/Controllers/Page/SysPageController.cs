@@ -28,15 +28,15 @@ public class SysPageController
     private readonly IUnitOfWork _unitOfWork;
     private readonly ISysAppRepository<SysPage> _iPageRepo;
     private readonly ISysAppRepository<SysPageLayout> _iPageLayoutRepo;
-    private readonly ISysAppRepository<SysPageWidget> _iPageWidgetLayoutRepo;
+    private readonly ISysAppRepository<SysPageWidget> _iPageWidgetRepo;
 
     public SysPageController(IUnitOfWork unitOfWork, ISysAppRepository<SysPage> iPageRepo,
-        ISysAppRepository<SysPageLayout> iPageLayoutRepo, ISysAppRepository<SysPageWidget> iPageWidgetLayoutRepo)
+        ISysAppRepository<SysPageLayout> iPageLayoutRepo, ISysAppRepository<SysPageWidget> iPageWidgetRepo)
     {
         _unitOfWork = unitOfWork;
         _iPageRepo = iPageRepo;
         _iPageLayoutRepo = iPageLayoutRepo;
-        _iPageWidgetLayoutRepo = iPageWidgetLayoutRepo;
+        _iPageWidgetRepo = iPageWidgetRepo;
     }
 
     /// <summary>
@@ -90,7 +90,7 @@ public class SysPageController
        var pageLayout= _iPageLayoutRepo.GetQuery().ById(entity.LayoutId);
 
        // Only enabled widgets of this page are returned.
-       var widgets =  _iPageWidgetLayoutRepo.GetQuery().Where(x => x.SysPageId == entity.Id&&x.Status==SysNormalStatus.Enabled.Id).ToList();
+       var widgets =  _iPageWidgetRepo.GetQuery().Where(x => x.SysPageId == entity.Id&&x.Status==SysNormalStatus.Enabled.Id).ToList();
     
       return new
        {

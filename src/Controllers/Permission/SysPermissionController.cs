@@ -59,21 +59,21 @@ public class SysPermissionController
     {
         // New entries are always created as non-system, so Edit can later change their Name and
         // Status.
-        var menu = new SysPermission();
-        menu.IsSystem = false;
-        menu.IsHidden = input.IsHidden;
+        var permission = new SysPermission();
+        permission.IsSystem = false;
+        permission.IsHidden = input.IsHidden;
         // Type is always set to the component route type; input.Type is not read here.
-        menu.Type = RouteType.Component.Id;
-        menu.Name = input.Name;
-        menu.Title = input.Title;
+        permission.Type = RouteType.Component.Id;
+        permission.Name = input.Name;
+        permission.Title = input.Title;
         // Throws InvalidOperationException if SortIndex is null, so it must be present in the
         // request.
-        menu.SortIndex = input.SortIndex.Value;
-        menu.ParentId = input.ParentId;
+        permission.SortIndex = input.SortIndex.Value;
+        permission.ParentId = input.ParentId;
         // A missing Status falls back to 0.
-        menu.Status = InputUtility.GetInputValue(input.Status, 0);
-        _iPermissionRepo.Add(menu);
-        _sysAppLogger.Log(menu, "创建图标");
+        permission.Status = InputUtility.GetInputValue(input.Status, 0);
+        _iPermissionRepo.Add(permission);
+        _sysAppLogger.Log(permission, "创建图标");
         await _unitOfWork.CommitAsync();
     }
 
@@ -129,7 +129,7 @@ public class SysPermissionController
     {
         // Option values are Ids, which matches the SelectList on SysPermissionForm.ParentId.
         return _iPermissionRepo.GetQuery().ToList().ToList()
-            .Select(icon => new SelectListDto(icon.Id, icon.Title, null))
+            .Select(permission => new SelectListDto(permission.Id, permission.Title, null))
             .ToList();
     }
 
@@ -144,20 +144,20 @@ public class SysPermissionController
     [Route("Edit")]
     public async Task Edit(long id, [FromBody] SysPermissionForm input)
     {
-        var menu = _iPermissionRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException("数据不存在");
+        var permission = _iPermissionRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException("数据不存在");
         // System entries keep their Name and Status; only the display fields below may change.
-        if (!menu.IsSystem)
+        if (!permission.IsSystem)
         {
-            menu.Name = input.Name;
-            menu.Status = InputUtility.GetInputValue(input.Status, 0);
+            permission.Name = input.Name;
+            permission.Status = InputUtility.GetInputValue(input.Status, 0);
         }
 
-        menu.Title = input.Title;
+        permission.Title = input.Title;
         // Throws if SortIndex is null, as in Add.
-        menu.SortIndex = input.SortIndex.Value;
-        menu.Remark = input.Remark;
-        menu.IsHidden = input.IsHidden;
-        _sysAppLogger.Log(menu, "更新权限");
+        permission.SortIndex = input.SortIndex.Value;
+        permission.Remark = input.Remark;
+        permission.IsHidden = input.IsHidden;
+        _sysAppLogger.Log(permission, "更新权限");
         await _unitOfWork.CommitAsync();
     }
 }

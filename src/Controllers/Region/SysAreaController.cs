@@ -17,13 +17,13 @@ public class SysAreaController
     /// <summary>
     /// Injected but not read by SelectList.
     /// </summary>
-    private readonly ISysAppRepository<SysProvince> _iProvince;
+    private readonly ISysAppRepository<SysProvince> _iProvinceRepo;
     private readonly ISysAppRepository<SysArea> _iAreaRepo;
 
-    public SysAreaController(ISysAppRepository<SysCity> iCityRepo,ISysAppRepository<SysProvince> iProvince ,ISysAppRepository<SysArea> iAreaRepo)
+    public SysAreaController(ISysAppRepository<SysCity> iCityRepo,ISysAppRepository<SysProvince> iProvinceRepo ,ISysAppRepository<SysArea> iAreaRepo)
     {
         _iCityRepo = iCityRepo;
-        _iProvince = iProvince;
+        _iProvinceRepo = iProvinceRepo;
         _iAreaRepo = iAreaRepo;
     }
 
@@ -31,11 +31,11 @@ public class SysAreaController
     [HttpPost("selectlist")]
     public List<SelectListDto> SelectList([FromBody] CitySelectListInput? input)
     {
-        var aQuery = _iAreaRepo.GetQuery();
+        var areaQuery = _iAreaRepo.GetQuery();
         // A missing input or a null status means areas of every status are returned.
         if (input?.Status is not null)
         {
-            aQuery = aQuery.Where(x => x.Status == input.Status);
+            areaQuery = areaQuery.Where(x => x.Status == input.Status);
         }
 
         if (input?.CityStatus is not null)
@@ -49,7 +49,7 @@ public class SysAreaController
             
             // The inner join keeps only areas whose city has the requested status; areas with no
             // matching city are dropped.
-            aQuery = aQuery.Join(
+            areaQuery = areaQuery.Join(
                 cityQuery,
                 x => x.CityId,
                 city => city.Id,
@@ -57,7 +57,7 @@ public class SysAreaController
             );
         }
 
-        return aQuery
+        return areaQuery
             .ToList()
             .Select(p => new SelectListDto(p.Id, p.Name)).ToList();
     }

@@ -26,21 +26,21 @@ public class SysCityController
     private readonly ISysAppRepository<SysCity> _iCityRepo;
     private readonly SysAppLogger _sysAppLogger;
     private readonly IUnitOfWork _unitOfWork;
-    private readonly ISysAppRepository<SysProvince> _iProvince;
+    private readonly ISysAppRepository<SysProvince> _iProvinceRepo;
     private readonly ISysAppRepository<SysArea> _iAreaRepo;
 
     public SysCityController(
         ISysAppRepository<SysCity> iCityRepo
         , SysAppLogger sysAppLogger
         , IUnitOfWork unitOfWork
-        , ISysAppRepository<SysProvince> iProvince
+        , ISysAppRepository<SysProvince> iProvinceRepo
         , ISysAppRepository<SysArea> iAreaRepo
     )
     {
         _iCityRepo = iCityRepo;
         _sysAppLogger = sysAppLogger;
         _unitOfWork = unitOfWork;
-        this._iProvince = iProvince;
+        this._iProvinceRepo = iProvinceRepo;
         this._iAreaRepo = iAreaRepo;
     }
 

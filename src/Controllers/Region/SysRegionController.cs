@@ -11,17 +11,17 @@ namespace Sysato.Module.Sys.Api.Controllers.Region;
 public class SysRegionController
 {
     private readonly ISysAppRepository<SysCity> _iCityRepo;
-    private readonly ISysAppRepository<SysProvince> _iProvince;
+    private readonly ISysAppRepository<SysProvince> _iProvinceRepo;
     private readonly ISysAppRepository<SysArea> _iAreaRepo;
 
     public SysRegionController(
         ISysAppRepository<SysCity> iCityRepo
-        , ISysAppRepository<SysProvince> iProvince
+        , ISysAppRepository<SysProvince> iProvinceRepo
         , ISysAppRepository<SysArea> iAreaRepo
     )
     {
         _iCityRepo = iCityRepo;
-        _iProvince = iProvince;
+        _iProvinceRepo = iProvinceRepo;
         _iAreaRepo = iAreaRepo;
     }
 
@@ -29,7 +29,7 @@ public class SysRegionController
     [HttpPost("select-province")]
     public List<SysProvince> SelectProvince([FromBody] SelectProvinceInput input)
     {
-        var query = _iProvince.GetQuery();
+        var query = _iProvinceRepo.GetQuery();
         if (input.Status != null)
         {
             // A non-null but empty Status list matches nothing, because Contains on an empty list
@@ -113,7 +113,7 @@ public class SysRegionController
     [HttpPost("selectPicker")]
     public List<PickerItemDto>[] SelectPicker(string args)
     {
-        var provinceList = _iProvince.GetQuery().ToList().Select(x =>
+        var provinceList = _iProvinceRepo.GetQuery().ToList().Select(x =>
         {
             return new PickerItemDto(x.Id, x.Name);
         }).ToList();
@@ -135,7 +135,7 @@ public class SysRegionController
     [HttpPost("selecttree/pca")]
     public List<TreeDataOptionDto> TreeProvinceCityArea()
     {
-        var provinceList = _iProvince.GetQuery().ToList();
+        var provinceList = _iProvinceRepo.GetQuery().ToList();
         var cityList = _iCityRepo.GetQuery().ToList();
         var areaList = _iAreaRepo.GetQuery().ToList();
         var result = provinceList.Select(p =>

@@ -89,8 +89,8 @@ public class SysShippingCompanyController
     [Route("Edit")]
     public async Task Edit(long id, [FromBody] SysShippingCompanyForm input)
     {
-        var userAgree = _iShippingCompanyRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException("数据不存在");
-        input.CopyPropertiesTo(userAgree);
+        var shippingCompany = _iShippingCompanyRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException("数据不存在");
+        input.CopyPropertiesTo(shippingCompany);
         await _unitOfWork.CommitAsync();
     }
 }

@@ -70,7 +70,7 @@ public class SysUserMessageController
         var currentUser = _currentUserProvider.GetCurrentUser();
         foreach (var sendUser in sendUsers)
         {
-            var inputNotice = new SysUserMessage()
+            var message = new SysUserMessage()
             {
                 ToUserId = sendUser.Id,
                 Title = input.Title,
@@ -78,7 +78,7 @@ public class SysUserMessageController
                 IsRead = false,
                 FromUserId = currentUser.Id
             };
-            _sysUserMessageRepo.Add(inputNotice);
+            _sysUserMessageRepo.Add(message);
         }
 
         await _unitOfWork.CommitAsync();
