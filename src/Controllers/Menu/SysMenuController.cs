@@ -61,11 +61,7 @@ public class SysMenuController
 
         // Only root entries (ParentId null or 0) start a tree; children are attached recursively,
         // so a child whose parent was filtered out above never appears.
-        var sysMenus = menus.Where(x => x.ParentId == null || x.ParentId == 0).OrderBy(x => x.SortIndex ).Select(c =>
-        {
-            var p = BuildRouteEntry(c, menus);
-            return p;
-        }).ToList();
+        var sysMenus = menus.Where(x => x.ParentId == null || x.ParentId == 0).OrderBy(x => x.SortIndex ).Select(c => BuildRouteEntry(c, menus)).ToList();
 
         return sysMenus;
 
@@ -120,11 +116,7 @@ public class SysMenuController
             } 
             // Children are drawn only from the already filtered list, so hidden-by-permission or
             // disabled children are excluded. A cycle in ParentId would recurse without end.
-            entry.Children = all.Where(x => x.ParentId == sysMenu.Id).OrderBy(x => x.SortIndex).Select(c =>
-            {
-                var p = BuildRouteEntry(c, all);
-                return p;
-            }).ToList();
+            entry.Children = all.Where(x => x.ParentId == sysMenu.Id).OrderBy(x => x.SortIndex).Select(c => BuildRouteEntry(c, all)).ToList();
         }
         else if (sysMenu.Type == SysMenuType.Page.Id)
         {
@@ -155,7 +147,7 @@ public class SysMenuController
                 Name = sysMenu.Name,
                 Path = sysMenu.Path,
                 Query = sysMenu.Query,
-                Component = $"sys/sys-page/render",
+                Component = "sys/sys-page/render",
                 Type = RouteType.Component.Id,
                 Meta = new RouteMeta()
                 {

@@ -117,7 +117,7 @@ public class SysPageController
     {
         // An unknown id becomes a validation error instead of a null dereference.
         var entity =
-            _iPageRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException(string.Format("数据不存在"));
+            _iPageRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException("数据不存在");
         // Fields left empty in the input keep their stored values; see
         // SysPageForm.CopyPropertiesTo.
         input.CopyPropertiesTo(entity);

@@ -73,7 +73,7 @@ public class SysPageLayoutController
     {
         // An unknown id becomes a validation error.
         var entity =
-            _iPageLayoutRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException(string.Format("数据不存在"));
+            _iPageLayoutRepo.GetQuery().ById(id) ?? throw new MoonlitValidationException("数据不存在");
         // Empty input fields keep the stored values.
         input.CopyPropertiesTo(entity);
         sysAppLogger.Log(entity, "更新数据字段资料");

@@ -32,7 +32,7 @@ public class SysPageLayoutForm
     /// 状态
     /// </summary>
     [Required(AllowEmptyStrings = false, ErrorMessageResourceType = typeof(ValidationResource),
-        ErrorMessageResourceName = "RequiredInput")]
+        ErrorMessageResourceName = nameof(ValidationResource.RequiredInput))]
     [Display(Name = "状态", Description = "状态")]
     [RadioGroup("sys-dict-item/selectlist", OptionsArg = "type: 'sys_normal_status'")]
     public int? Status { get; set; }

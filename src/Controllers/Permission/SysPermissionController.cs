@@ -119,7 +119,7 @@ public class SysPermissionController
 
 
     /// <summary>
-    /// /// 权限列表
+    /// 权限列表
     /// </summary>
     /// <returns></returns>
     [Route("selectlist")]
@@ -128,7 +128,7 @@ public class SysPermissionController
     public List<SelectListDto> SelectList()
     {
         // Option values are Ids, which matches the SelectList on SysPermissionForm.ParentId.
-        return _iPermissionRepo.GetQuery().ToList().ToList()
+        return _iPermissionRepo.GetQuery().ToList()
             .Select(permission => new SelectListDto(permission.Id, permission.Title, null))
             .ToList();
     }

@@ -59,7 +59,7 @@ public class SysCityController
         // Only the first two characters are compared, so the province id must have at least two
         // digits; a one-digit id makes Substring throw. Example: code "440300" passes for province
         // 440000 and fails for 110000.
-        if (input.Code.Substring(0, 2).ToString() !=
+        if (input.Code.Substring(0, 2) !=
             input.ProvinceId.Value.ToString().Substring(0, 2))
         {
             throw new MoonlitValidationException("城市编码前2位必须与省编码一至");

@@ -22,7 +22,7 @@ namespace Sysato.Module.Sys.Api.Controllers.Role;
 [Resource("sys-role")]
 [ResourceAuthorize]
 [DefaultHttpPost]
-[System.ComponentModel.DataAnnotations.Display(Name = "用户角色")]
+[Display(Name = "用户角色")]
 public class SysRoleController
 {
     private readonly ISysAppRepository<SysRole> _iRoleRepo;
@@ -52,7 +52,7 @@ public class SysRoleController
     /// </summary>
     /// <returns></returns>
     [Route(nameof(Add))]
-    [System.ComponentModel.DataAnnotations.Display(Name = "创建")]
+    [Display(Name = "创建")]
     public async Task Add([FromBody] SysRoleForm input)
     {
         var target = new SysRole();
@@ -71,7 +71,7 @@ public class SysRoleController
     /// </summary>
     /// <returns></returns>
     [Route(nameof(Edit))]
-    [System.ComponentModel.DataAnnotations.Display(Name = "编辑")]
+    [Display(Name = "编辑")]
     public async Task Edit(long id, [FromBody] SysRoleForm input)
     {
         // The role is looked up by id, then each field keeps its stored value where the input

@@ -91,7 +91,7 @@ public class SysSvgIconController
     [AllowAnonymous]
     public List<SvgDto> GetAllSvgIcon()
     {
-        return _iSvgIconRepo.GetQuery().ToList().ToList().Select(icon =>
+        return _iSvgIconRepo.GetQuery().ToList().Select(icon =>
         {
             return new SvgDto() { Name = icon.Name, Data = icon.Data };
         }).ToList();
@@ -101,7 +101,7 @@ public class SysSvgIconController
     [AllowAnonymous]
     public List<SelectListItem> SelectList()
     {
-        return _iSvgIconRepo.GetQuery().ToList().ToList().Select(icon =>
+        return _iSvgIconRepo.GetQuery().ToList().Select(icon =>
         {
             return new SelectListItem(icon.Name, icon.Name);
         }).ToList();

@@ -133,7 +133,7 @@ public class SysUserController
     [Authorize]
     public async Task<object> GetProfile()
     {
-        long userId = Convert.ToInt64(_currentUserProvider.GetCurrentUser().Id);
+        var userId = _currentUserProvider.GetCurrentUser().Id;
         var user = await _sysUserQuery.GetSysUser(userId);
         var role = await _sysRoleQuery.GetSysRole(user.RoleId);
         IList<string> permissions;
@@ -165,15 +165,14 @@ public class SysUserController
     [AllowAnonymous]
     public async Task<IList<string>> GetPermissionsByUserId(long id)
     {
-        long userId = Convert.ToInt64(id);
-        return await _authQuery.GetPermissionsByUserId(userId);
+        return await _authQuery.GetPermissionsByUserId(id);
     }
 
     [Route("get-info")]
     [Authorize]
     public async Task<object> GetInfo()
     {
-        long userId = Convert.ToInt64(_currentUserProvider.GetCurrentUser().Id);
+        var userId = _currentUserProvider.GetCurrentUser().Id;
         var user = _sysUserRepo.GetQuery().ById(userId);
         return new
         {
@@ -304,11 +303,10 @@ public class SysUserController
         }
         return query.ToList().Select(user =>
         {
-            object id = user.Id;
             var label = !string.IsNullOrWhiteSpace(user.NickName)
                 ? user.Name + "(" + user.NickName + ")"
                 : user.Name ?? "";
-            return new SelectListDto(id, label);
+            return new SelectListDto(user.Id, label);
         }).ToList();
     }
     [Route("SelectUserByIdList")]

@@ -23,7 +23,7 @@ public class SysPermissionForm
     /// 资源名称
     /// </summary>
     [Required(AllowEmptyStrings = false, ErrorMessageResourceType = typeof(ValidationResource),
-        ErrorMessageResourceName = "RequiredInput")]
+        ErrorMessageResourceName = nameof(ValidationResource.RequiredInput))]
     [Display(Name = "资源名", Description = "资源名")]
     public string Name { get; set; }
 
@@ -31,7 +31,7 @@ public class SysPermissionForm
     /// 名称
     /// </summary>
     [Required(AllowEmptyStrings = false, ErrorMessageResourceType = typeof(ValidationResource),
-        ErrorMessageResourceName = "RequiredInput")]
+        ErrorMessageResourceName = nameof(ValidationResource.RequiredInput))]
     [Display(Name = "名称", Description = "名称")]
     public string Title { get; set; }
 
@@ -45,7 +45,7 @@ public class SysPermissionForm
     /// 类型
     /// </summary>
     [Required(AllowEmptyStrings = false, ErrorMessageResourceType = typeof(ValidationResource),
-        ErrorMessageResourceName = "RequiredInput")]
+        ErrorMessageResourceName = nameof(ValidationResource.RequiredInput))]
     [Display(Name = "类型 1目录，2权限", Description = "类型")]
     public int? Type { get; set; }
 
@@ -59,7 +59,7 @@ public class SysPermissionForm
     /// 排序值
     /// </summary>
     [Required(AllowEmptyStrings = false, ErrorMessageResourceType = typeof(ValidationResource),
-        ErrorMessageResourceName = "RequiredInput")]
+        ErrorMessageResourceName = nameof(ValidationResource.RequiredInput))]
     [Display(Name = "排序", Description = "排序")]
     public int? SortIndex { get; set; }
 
@@ -73,7 +73,7 @@ public class SysPermissionForm
     /// 状态 0正常 1停用
     /// </summary>
     [Required(AllowEmptyStrings = false, ErrorMessageResourceType = typeof(ValidationResource),
-        ErrorMessageResourceName = "RequiredInput")]
+        ErrorMessageResourceName = nameof(ValidationResource.RequiredInput))]
     [Display(Name = "状态", Description = "状态")]
     [RadioGroup("sys-dict-item/selectlist", OptionsArg = "type: 'sys_normal_status'")]
     public int? Status { get; set; }

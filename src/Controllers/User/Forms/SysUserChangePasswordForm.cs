@@ -16,12 +16,12 @@ namespace Sysato.Module.Sys.Api.Controllers.User.Forms;
 public class SysUserChangePasswordForm
 {
     [Display(Name = "新密码", Description = "新密码")]
-    [Required(AllowEmptyStrings = false, ErrorMessageResourceType = typeof(ValidationResource), ErrorMessageResourceName = "RequiredInput")]
+    [Required(AllowEmptyStrings = false, ErrorMessageResourceType = typeof(ValidationResource), ErrorMessageResourceName = nameof(ValidationResource.RequiredInput))]
     [Passwordbox]
     public string PasswordNew { get; set; }
 
     [Display(Name = "确认新密码", Description = "请输入和新密码一样的密码")]
-    [Required(AllowEmptyStrings = false, ErrorMessageResourceType = typeof(ValidationResource), ErrorMessageResourceName = "RequiredInput")]
+    [Required(AllowEmptyStrings = false, ErrorMessageResourceType = typeof(ValidationResource), ErrorMessageResourceName = nameof(ValidationResource.RequiredInput))]
     [Passwordbox]
     public string PasswordNewConfirm { get; set; }
 }

@@ -18,7 +18,7 @@ namespace Sysato.Module.Sys.Api.Controllers.User.Forms;
 public class SysUserForm
 {
     [Display(Name = "登录名", Description = "用户登录用的用户名")]
-    [Required(AllowEmptyStrings = false, ErrorMessageResourceType = typeof(ValidationResource), ErrorMessageResourceName = "RequiredInput")]
+    [Required(AllowEmptyStrings = false, ErrorMessageResourceType = typeof(ValidationResource), ErrorMessageResourceName = nameof(ValidationResource.RequiredInput))]
     public string Name { get; set; }
 
     [Display(Name = "密码", Description = "密码")]
@@ -37,7 +37,7 @@ public class SysUserForm
     public string Phone { get; set; }
 
     [Display(Name = "状态", Description = "用户状态")]
-    [Required(AllowEmptyStrings = false, ErrorMessageResourceType = typeof(ValidationResource), ErrorMessageResourceName = "RequiredInput")]
+    [Required(AllowEmptyStrings = false, ErrorMessageResourceType = typeof(ValidationResource), ErrorMessageResourceName = nameof(ValidationResource.RequiredInput))]
     [RadioGroup("sys-dict-item/selectlist", OptionsArg = "type: 'sys_normal_status'")]
     public int? Status { get; set; }
 
