@@ -1,6 +1,7 @@
 using System.Text.Json;
 using Sysato.AspNetCore.IntegratedMessage;
 using Sysato.Module.Sys.Domain;
+using Sysato.Module.Sys.Enumerations;
 using Moonlit.Data;
 using Moonlit.DependencyInjection;
 using Moonlit.Messaging;
@@ -47,7 +48,7 @@ public class BuildMenuMessageConsumer : IMessageConsumer<MenuRegistrationMessage
                     IsFrame = menuItem.IsFrame,
                     Component = menuItem.Component,
                     Perms = menuItem.Perms,
-                    Status = 0,
+                    Status = SysNormalStatus.Enabled.Id,
                     Query = menuItem.Query == null ? null : JsonSerializer.Serialize(menuItem.Query),
                     Remark = "",
                     CreatedAt = DateTime.Now,

@@ -56,7 +56,7 @@ public class SysMenuController
         // after ToList, because PermissionUtil.TestPermission cannot be translated to SQL. A menu
         // passes if it is type 1, has no Perms string, or any of the user's permissions matches
         // it.
-        var menus = _menuRepo.GetQuery().Where(x=>x.Status==SysNormalStatus.Enabled.Id).ToList().Where(menu => menu.Type == 1 ||  string.IsNullOrWhiteSpace(menu.Perms)||
+        var menus = _menuRepo.GetQuery().Where(x=>x.Status==SysNormalStatus.Enabled.Id).ToList().Where(menu => menu.Type == SysMenuType.Directory.Id ||  string.IsNullOrWhiteSpace(menu.Perms)||
         permissions.Any(p => PermissionUtil.TestPermission(p, menu.Perms))).ToList();
 
         // Only root entries (ParentId null or 0) start a tree; children are attached recursively,
@@ -190,7 +190,7 @@ public class SysMenuController
         sysMenu.SortIndex = input.SortIndex;
         sysMenu.Remark = input.Remark;
         // Status falls back to 0 when the input gives none.
-        sysMenu.Status = InputUtility.GetInputValue(input.Status, 0);
+        sysMenu.Status = InputUtility.GetInputValue(input.Status, SysNormalStatus.Enabled.Id);
         _menuRepo.Add(sysMenu);
         _sysAppLogger.Log(sysMenu, "创建图标");
         await _unitOfWork.CommitAsync();
@@ -263,7 +263,7 @@ public class SysMenuController
         sysMenu.Remark = input.Remark;
         sysMenu.IsHidden = input.IsHidden;
         sysMenu.ParentId = input.ParentId;
-        sysMenu.Status = InputUtility.GetInputValue(input.Status, 0);
+        sysMenu.Status = InputUtility.GetInputValue(input.Status, SysNormalStatus.Enabled.Id);
         _sysAppLogger.Log(sysMenu, "更新图标资料");
         await _unitOfWork.CommitAsync();
     }

@@ -8,6 +8,7 @@ using Sysato.AspNetCore.Route;
 using Sysato.AspNetCore.Utility;
 using Sysato.Module.Sys.Api.Controllers.Permission.Form;
 using Sysato.Module.Sys.Domain;
+using Sysato.Module.Sys.Enumerations;
 using Sysato.SelectOptions;
 using Sysato.TreeOptions; 
 using Microsoft.AspNetCore.Authorization;
@@ -71,7 +72,7 @@ public class SysPermissionController
         permission.SortIndex = input.SortIndex.Value;
         permission.ParentId = input.ParentId;
         // A missing Status falls back to 0.
-        permission.Status = InputUtility.GetInputValue(input.Status, 0);
+        permission.Status = InputUtility.GetInputValue(input.Status, SysNormalStatus.Enabled.Id);
         _iPermissionRepo.Add(permission);
         _sysAppLogger.Log(permission, "创建图标");
         await _unitOfWork.CommitAsync();
@@ -149,7 +150,7 @@ public class SysPermissionController
         if (!permission.IsSystem)
         {
             permission.Name = input.Name;
-            permission.Status = InputUtility.GetInputValue(input.Status, 0);
+            permission.Status = InputUtility.GetInputValue(input.Status, SysNormalStatus.Enabled.Id);
         }
 
         permission.Title = input.Title;
